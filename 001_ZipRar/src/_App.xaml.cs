@@ -19,8 +19,6 @@ using ZipRar.Views;
 
 namespace ZipRar;
 
-public enum StartupAction { None, Open, Compress, ExtractDialog, ExtractHere, ExtractFolder, Test, QuickZip, Quick7z, RegisterShell, UnregisterShell }
-
 public sealed record StartupCommand(StartupAction Action, IReadOnlyList<string> Paths)
 {
     /// <summary>

@@ -119,6 +119,10 @@ namespace ZipRar.Localization
                 ["ExplorerToggle"] = ("Show ZipRar in the right-click menu", "Hiện ZipRar trong menu chuột phải"),
                 ["ExplorerHint"] = ("On Windows 11, ZipRar is under Show more options. Your default apps stay as they are.",
                                     "Trên Windows 11, ZipRar nằm trong mục Show more options. Ứng dụng mặc định của bạn không bị thay đổi."),
+                ["AddZip"] = ("Add to ZIP", "Thêm vào tệp ZIP"),
+                ["Add7z"] = ("Add to 7Z", "Thêm vào tệp 7Z"),
+                ["ExtractHere"] = ("Extract here", "Giải nén tại đây"),
+                ["ExtractFolder"] = ("Extract to folder", "Giải nén vào thư mục"),
 
                 // Updates
                 ["Updates"] = ("Updates", "Cập nhật"),
