@@ -110,6 +110,18 @@ public sealed class ArchiveReaderTests : TempTest
     }
 
     [Fact]
+    public void CancelledExtractLeavesNoFileBehind()
+    {
+        var path = Make("zip");
+        using var cancel = new CancellationTokenSource();
+
+        Assert.ThrowsAny<OperationCanceledException>(() => ArchiveReader.Extract(
+            path, new ExtractOptions(Out), new CancelOnReport(cancel), cancel.Token));
+
+        Assert.Empty(Directory.GetFiles(Out, "*", SearchOption.AllDirectories));
+    }
+
+    [Fact]
     public void DamagedEntryFailsTheTest()
     {
         var path = Path.Combine(Dir, "bad.zip");
@@ -151,5 +163,11 @@ public sealed class ArchiveReaderTests : TempTest
             () => ArchiveReader.Extract(path, new ExtractOptions(Out) { Password = "wrong" }));
         ArchiveReader.Extract(path, new ExtractOptions(Out) { Password = "secret" });
         Assert.Equal("hello", File.ReadAllText(Path.Combine(Out, "d", "a.txt")));
+    }
+
+    // Cancels as soon as the first entry starts, while its file is being written.
+    private sealed class CancelOnReport(CancellationTokenSource cancel) : IProgress<OperationProgress>
+    {
+        public void Report(OperationProgress value) => cancel.Cancel();
     }
 }
