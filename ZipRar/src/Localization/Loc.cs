@@ -33,9 +33,9 @@ namespace ZipRar.Localization
         }
 
         public string this[string key] =>
-            Strings.All.TryGetValue(key, out var pair) == false
-                ? key
-                : (_language == "vi" ? pair.Vi : pair.En);
+            Strings.All.TryGetValue(key, out var pair)
+                ? (_language == "vi" ? pair.Vi : pair.En)
+                : key;
 
         public static string T(string key) => I[key];
 

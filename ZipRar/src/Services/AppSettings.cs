@@ -36,10 +36,10 @@ public sealed class AppSettings
     [SupportedOSPlatform("windows")]
     private static string DefaultLanguage()
     {
-        using var official = Registry.CurrentUser.OpenSubKey(RegistryKey);
+        using var key = Registry.CurrentUser.OpenSubKey(RegistryKey);
         // Only "vi" or "en" is accepted from the registry; any other value or a missing key falls
         // through to the UI culture, e.g. a French system yields "en".
-        if (official?.GetValue(nameof(Language)) is string value && (value == "vi" || value == "en")) return value;
+        if (key?.GetValue(nameof(Language)) is string value && (value == "vi" || value == "en")) return value;
         return System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "vi" ? "vi" : "en";
     }
 
@@ -57,8 +57,8 @@ public sealed class AppSettings
             // Creates the ZipRar folder on first save; the call does nothing if it already exists.
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(this));
-            using var official = Registry.CurrentUser.CreateSubKey(RegistryKey);
-            official.SetValue(nameof(Language), Language);
+            using var key = Registry.CurrentUser.CreateSubKey(RegistryKey);
+            key.SetValue(nameof(Language), Language);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
     }

@@ -60,7 +60,7 @@ namespace ZipRar.Services
             if (PendingInstaller is { } path)
             {
                 PendingInstaller = null;
-                System.Diagnostics.Process.Start(path,
+                Process.Start(path,
                     "/SILENT /SUPPRESSMSGBOXES /NORESTART /AUTOUPDATE=1");
             }
         }
@@ -71,7 +71,7 @@ namespace ZipRar.Services
             if (PendingInstaller is { } path)
             {
                 PendingInstaller = null;
-                System.Diagnostics.Process.Start(path,
+                Process.Start(path,
                     "/VERYSILENT /SUPPRESSMSGBOXES /NORESTART");
             }
         }
@@ -91,7 +91,7 @@ namespace ZipRar.Services
 
         private static UpdateClient Client() => new(
             Http,
-            new Uri("https://downloads.example/update/"),
+            new Uri(Website + "/update/"),
             "-----BEGIN PUBLIC KEY-----\nMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEn37XFZs7o2Kva9cggDHy6xqLUgvW\ne7SWmEGtRdDnUtjeX6Fn/CnW6LRag4q5oQ60ojdIK6WujeUTG21Agu+n/A==\n-----END PUBLIC KEY-----");
 
         private static HttpClient CreateHttp()
