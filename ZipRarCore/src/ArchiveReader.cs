@@ -21,7 +21,7 @@ using ICSharpCode.SharpZipLib;
 public static class ArchiveReader
 {
     private const int BufferSize = 1_048_576;
-    private const string TempSuffix = ".zrtmp";
+    internal const string TempSuffix = ".zrtmp";
 
     /// <summary>
     /// File extensions recognized as archives. Numbered volume parts (.001 / .r00 / .z01)
