@@ -14,6 +14,7 @@ public sealed class ShellIntegration(string exePath)
     private const string Classes = @"Software\Classes\";
     private const string Menu = @"\shell\ZipRar";
     private static readonly string[] ItemRoots = ["*", "Directory"];
+    private static IEnumerable<string> ArchiveRoots => ArchiveReader.KnownExtensions.Select(e => @"SystemFileAssociations\" + e);
 
     public static bool IsInstalled
     {
@@ -28,15 +29,15 @@ public sealed class ShellIntegration(string exePath)
     {
         foreach (var root in ItemRoots)
             Write(root, [("Compress", "--compress"), ("AddZip", "--add-zip"), ("Add7z", "--add-7z")]);
-        foreach (var extension in ArchiveReader.KnownExtensions)
-            Write(@"SystemFileAssociations\" + extension,
+        foreach (var root in ArchiveRoots)
+            Write(root,
                 [("Open", ""), ("Extract", "--extract-dialog"), ("ExtractHere", "--extract-here"),
                  ("ExtractFolder", "--extract-folder"), ("Test", "--test")]);
     }
 
     public void Uninstall()
     {
-        foreach (var root in ItemRoots.Concat(ArchiveReader.KnownExtensions.Select(e => @"SystemFileAssociations\" + e)))
+        foreach (var root in ItemRoots.Concat(ArchiveRoots))
             Registry.CurrentUser.DeleteSubKeyTree(Classes + root + Menu, throwOnMissingSubKey: false);
     }
 
